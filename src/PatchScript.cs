@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 public class PatchScript : MonoBehaviour {
 	public GameObject MainCanvas = null;
