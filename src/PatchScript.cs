@@ -205,7 +205,7 @@ public class PatchScript : MonoBehaviour {
 			{
 				process_phase = 4;
 				download_status = 1;
-				int url_index = UnityEngine.Random.Range(0, macurls.Count - 1);
+				object url_index = new ArrayList(macurls.Keys)[UnityEngine.Random.Range(0, macurls.Count)];
 				string url_String = macurls[url_index].ToString();
 				downloadName = Path.GetFileName(url_String);
 				macurls.Remove(url_index);
@@ -263,7 +263,7 @@ public class PatchScript : MonoBehaviour {
 			if (selfurls.Count > 0)
 			{
 				download_status = 1;
-				int url_index = UnityEngine.Random.Range(0, selfurls.Count - 1);
+				object url_index = new ArrayList(selfurls.Keys)[UnityEngine.Random.Range(0, selfurls.Count)];
 				string url_String = selfurls[url_index].ToString();
 				downloadName = Path.GetFileName(url_String);
 				selfurls.Remove(url_index);
@@ -520,7 +520,7 @@ public class PatchScript : MonoBehaviour {
 		{
 			PrepareMacDownload = true;
 		}
-		else if (wineVersion == "")
+		else if (wineVersion == "" && (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor))
 		{
 			PrepareMacDownload = true;
 		}
@@ -758,7 +758,7 @@ public class PatchScript : MonoBehaviour {
 			
 			process_in_progress = false;
 			StopAllCoroutines();
-			process_phase = 3;
+			process_phase = 0;
 			showSmallText = 1;
 		}
 	}
@@ -1725,6 +1725,7 @@ public class PatchScript : MonoBehaviour {
 							}
 						
 							smallText = "Completed Move";
+							File.WriteAllText("/tmp/relaunch.sh", "#!/bin/sh\n\"" + currentAppNameNew + "\"\n");
 							Process.Start("chmod", "+x /tmp/relaunch.sh");
 						
 							Process launch_file = new Process();
