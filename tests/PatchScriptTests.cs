@@ -108,7 +108,7 @@ public class GameLauncherInstall : Launcher
 	}
 
 	[Fact]
-	public void AWrongMd5GivesTheErrorAndWritesNothing()
+	public void AWrongMd5GivesAFatalErrorAndWritesNothing()
 	{
 		Serve(Entry("launcher", "hclaunch", "bin/win64/launcher.exe", "1", Bytes("another launcher"), "launcher.exe"));
 		Serve("launcher.exe", Bytes("launcher"));
@@ -116,6 +116,8 @@ public class GameLauncherInstall : Launcher
 		Assert.True(RunUntil(() => Showing("ErrorWindow")));
 		Assert.Equal("MD5 Error Downloading launcher.exe", Shown(script.ErrorWindowText));
 		Assert.False(File.Exists(Path.Combine(game, "bin/win64/launcher.exe")));
+		PlayerLoop.Skip(10); // the error window closes, and being fatal, quits the launcher
+		Assert.True(Quits());
 	}
 }
 
@@ -242,17 +244,6 @@ public class ErrorWindow : Launcher
 		PlayerLoop.Skip(10);
 		Assert.True(RunUntil(() => !Showing("ErrorWindow")));
 		Assert.DoesNotContain("Application.Quit", Log);
-	}
-
-	[Fact]
-	public void AfterAFatalErrorItQuitsTheLauncher()
-	{
-		Serve(Entry("launcher", "hclaunch", "bin/win64/launcher.exe", "1", Bytes("another launcher"), "launcher.exe"));
-		Serve("launcher.exe", Bytes("launcher"));
-		Launch();
-		Assert.True(RunUntil(() => Showing("ErrorWindow")));
-		PlayerLoop.Skip(10);
-		Assert.True(Quits());
 	}
 }
 
