@@ -189,7 +189,7 @@ public class PatchScript : MonoBehaviour {
 		}
 		string[] mv2 = out_f.Split('.');
 		float fv = 0.0f;
-		float.TryParse(mv2[0] + "." + mv2[1], out fv);
+		float.TryParse(mv2[0] + "." + mv2[1].PadLeft(2, '0'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fv);
 		return fv;
 		}
 		return 0.0f;
@@ -350,6 +350,8 @@ public class PatchScript : MonoBehaviour {
 	void Update_Fail_Process()
 	{
 		Debug.Log("UpdateFailProcess");
+		bigText = "Update Check Failed";
+		playButtonType = 0;
 		string tmp_manifest = PlayerPrefs.GetString("verify_history");
 		string[] manifest_split = tmp_manifest.Split('\n');
 		manifest_verification = new List<string>();
@@ -505,7 +507,7 @@ public class PatchScript : MonoBehaviour {
 
 		string wineVersion = "";
 		
-		infoPlistPath = "/Applications/coh/wine.app/Contents/Info.plist";
+		infoPlistPath = originalPath + "wine.app/Contents/Info.plist";
 		Debug.Log("InfoPlistPath: " + infoPlistPath);
 		Hashtable hashTable = new Hashtable();
 		if (PListManager.ParsePListFile(infoPlistPath, ref hashTable)) 
@@ -1074,7 +1076,7 @@ public class PatchScript : MonoBehaviour {
 				strCmdText += "export WINEPREFIX=" + file + "\n";
 				strCmdText += "USE=\"-cups\"\n";
 				strCmdText += "cd \"" + game_path + "\"\n";
-				strCmdText += clientPath + " " + arguments + "\n";
+				strCmdText += "\"" + clientPath + "\" " + arguments + "\n";
 				
 				stream = new FileStream(cohPath + "launch.sh", FileMode.Create);
 								
@@ -1083,17 +1085,17 @@ public class PatchScript : MonoBehaviour {
                 sw.Close();
                 stream = null;
                 
-                Process.Start("chmod", "+x " + cohPath + "launch.sh");
+                Process.Start("chmod", "+x \"" + cohPath + "launch.sh\"").WaitForExit();
 
 				p.StartInfo.FileName = "/bin/sh";
-				p.StartInfo.Arguments = "-c " + cohPath + "launch.sh";
+				p.StartInfo.Arguments = "\"" + cohPath + "launch.sh\"";
 				Debug.Log ("Commandline: " + p.StartInfo.FileName + " " + p.StartInfo.Arguments);
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				p.StartInfo.UserName = user;
 				p.StartInfo.CreateNoWindow = false;
                 p.StartInfo.UseShellExecute = false;
 				p.EnableRaisingEvents = true;
-				p.StartInfo.WorkingDirectory = game_path.Replace (" ", "\\ ");
+				p.StartInfo.WorkingDirectory = game_path;
 				p.Start();
 				
 				clientPath = null;
@@ -1142,17 +1144,17 @@ public class PatchScript : MonoBehaviour {
                 sw.Close();
                 stream = null;
 				
-				Process.Start("chmod", "+x " + cohPath + "launch.sh");
+				Process.Start("chmod", "+x \"" + cohPath + "launch.sh\"").WaitForExit();
 
 				p.StartInfo.FileName = "/bin/sh";
-				p.StartInfo.Arguments = "-c " + cohPath + "launch.sh";
+				p.StartInfo.Arguments = "\"" + cohPath + "launch.sh\"";
 				Debug.Log ("Commandline: " + p.StartInfo.FileName + " " + p.StartInfo.Arguments);
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				p.StartInfo.UserName = user;
 				p.StartInfo.CreateNoWindow = false;
                 p.StartInfo.UseShellExecute = false;
 				p.EnableRaisingEvents = true;
-				p.StartInfo.WorkingDirectory = game_path.Replace (" ", "\\ ");
+				p.StartInfo.WorkingDirectory = game_path;
 				p.Start();
 				clientPath = null;
 				wineLaunchScript = null;
@@ -1431,6 +1433,7 @@ public class PatchScript : MonoBehaviour {
 							Debug.Log ("Failed extracting " + zipFileName + " to " + extractDir + "/" + appPath[0] + ".app");
 							ErrorWindowOpen("Failed extracting " + zipFileName);
 							errorDialogFail = false;
+							success = false;
 						}
 						
 						unzip_file_move = null;
@@ -1497,7 +1500,7 @@ public class PatchScript : MonoBehaviour {
 					smallText = "Download Error";
 	
 					download_status = 0;
-					StartCoroutine (File_Download());
+					StartCoroutine(Mac_Download());
 				}
 				else
 				{
@@ -1524,6 +1527,7 @@ public class PatchScript : MonoBehaviour {
 	
 					download_status = 0;
 					StartCoroutine(HC_Download());
+					return;
 				}
 				else if (String.IsNullOrEmpty(hclaunchername) || hclaunchername == "." || hclaunchername == ".." || (currentMD5 != "" && Md5Sum(downloading_file.downloadHandler.data) != currentMD5))
 				{
@@ -1532,6 +1536,7 @@ public class PatchScript : MonoBehaviour {
 					errorDialogFail = true;
 					Debug.Log ("MD5 Error");
 					smallText = "MD5 Error";
+					return;
 				}
 				else
 				{
@@ -1561,12 +1566,14 @@ public class PatchScript : MonoBehaviour {
 						ErrorWindowOpen("Unauthorized Access Exception at " + zipFileName);
 						
 						errorDialogFail = false;
+						return;
 					}
 					catch(Exception)
 					{
 						Debug.Log ("Exception writing " + zipFileName);
 						ErrorWindowOpen("Exception writing " + zipFileName);
 						errorDialogFail = false;
+						return;
 					}
 					writer = null;
 				}
@@ -1650,6 +1657,8 @@ public class PatchScript : MonoBehaviour {
 							ErrorWindowOpen("Unauthorized Access Exception at " + zipFileName);
 							
 							errorDialogFail = false;
+							process_phase = 6;
+							return;
 						}
 						catch(Exception)
 						{
@@ -1657,7 +1666,8 @@ public class PatchScript : MonoBehaviour {
 							Debug.Log ("Exception writing " + zipFileName);
 							ErrorWindowOpen("Exception writing " + zipFileName);
 							errorDialogFail = false;
-							
+							process_phase = 6;
+							return;
 						}
 						writer = null;
 
@@ -1726,7 +1736,7 @@ public class PatchScript : MonoBehaviour {
 						
 							smallText = "Completed Move";
 							File.WriteAllText("/tmp/relaunch.sh", "#!/bin/sh\n\"" + currentAppNameNew + "\"\n");
-							Process.Start("chmod", "+x /tmp/relaunch.sh");
+							Process.Start("chmod", "+x /tmp/relaunch.sh").WaitForExit();
 						
 							Process launch_file = new Process();
 							launch_file.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -1878,7 +1888,7 @@ public class PatchScript : MonoBehaviour {
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Modern Beta " + Application.version;
 			}
-			else if (mac_version() < 10.11f)
+			else if (mac_version() > 0.0f && mac_version() < 10.11f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Legacy Beta " + Application.version;
 			}
@@ -1893,7 +1903,7 @@ public class PatchScript : MonoBehaviour {
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Modern Version " + Application.version;
 			}
-			else if (mac_version() < 10.11f)
+			else if (mac_version() > 0.0f && mac_version() < 10.11f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Legacy Version " + Application.version;
 			}

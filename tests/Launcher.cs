@@ -97,7 +97,7 @@ public abstract class Launcher : IDisposable
 	protected Launcher()
 	{
 		app = Path.Combine(root, "app");
-		game = Path.Combine(root, "game");
+		game = Path.Combine(root, "game folder");
 		wine = Path.Combine(root, "wine");
 		Directory.CreateDirectory(app);
 		Directory.SetCurrentDirectory(app);
@@ -157,6 +157,8 @@ public abstract class Launcher : IDisposable
 	protected static string Shown(GameObject gameObject) => gameObject.GetComponent<Text>().text;
 
 	protected bool Requested(string path) => server.requests.Any(r => r.StartsWith(path + " "));
+
+	protected int Fetched(string path) => server.requests.Count(r => r.StartsWith(path + " "));
 
 	protected void InstallLauncher()
 	{

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -90,6 +91,9 @@ public class UpdateCheck : Launcher
 		if (!serverAnswers) script.updateurl = "http://127.0.0.1:" + Server.FreePort() + "/update.xml";
 		Assert.True(RunUntil(() => Showing("ErrorWindow")));
 		Assert.Equal("Error Downloading Update Manifest", Shown(script.ErrorWindowText));
+		PlayerLoop.Click("asset_PlayButton"); // the game can still be started
+		Assert.True(Quits());
+		Assert.True(File.Exists(Path.Combine(game, "launch.sh")));
 	}
 }
 
@@ -116,8 +120,23 @@ public class GameLauncherInstall : Launcher
 		Assert.True(RunUntil(() => Showing("ErrorWindow")));
 		Assert.Equal("MD5 Error Downloading launcher.exe", Shown(script.ErrorWindowText));
 		Assert.False(File.Exists(Path.Combine(game, "bin/win64/launcher.exe")));
+		Assert.False(RunUntil(() => Fetched("update.xml") > 1, 1));
+		Assert.DoesNotContain("Finished HC Launcher Install", Log);
 		PlayerLoop.Skip(10); // the error window closes, and being fatal, quits the launcher
 		Assert.True(Quits());
+	}
+
+	[Fact]
+	public void ALauncherThatCantBeWrittenIsNotReportedAsInstalled()
+	{
+		Directory.CreateDirectory(Path.Combine(game, "bin/win64/launcher.exe"));
+		Serve(Entry("launcher", "hclaunch", "bin/win64/launcher.exe", "1", Bytes("launcher"), "launcher.exe"));
+		Serve("launcher.exe", Bytes("launcher"));
+		Launch();
+		Assert.True(RunUntil(() => Showing("ErrorWindow")));
+		Assert.StartsWith("Unauthorized Access Exception at ", Shown(script.ErrorWindowText));
+		Assert.False(RunUntil(() => Fetched("update.xml") > 1, 1));
+		Assert.DoesNotContain("Finished HC Launcher Install", Log);
 	}
 }
 
@@ -136,6 +155,21 @@ public class WineInstall : Launcher
 		Assert.True(RunUntil(() => Log.Contains("[asset_MainStatus] Finished Wine Install")));
 		Assert.True(File.Exists(game + script.MainWinePath));
 		Assert.False(File.Exists(Path.Combine(game, "wine.zip")));
+		Assert.False(RunUntil(() => Fetched("wine.zip") > 1, 1)); // the installed bundle's version is found
+	}
+
+	[Fact]
+	public void AZipThatCantBeExtractedIsKeptAndNotReportedAsInstalled()
+	{
+		OnMac();
+		byte[] notAZip = Bytes("not a zip");
+		Serve(Entry("macl", "macl", "wine", "wine-9.0", notAZip, "wine.zip"));
+		Serve("wine.zip", notAZip);
+		Launch();
+		Assert.True(RunUntil(() => Log.Contains("Failed extracting")));
+		Assert.Equal("Failed Writing wine.zip", Shown(script.ErrorWindowText));
+		Assert.True(File.Exists(Path.Combine(game, "wine.zip")));
+		Assert.DoesNotContain("Finished Wine Install", Log);
 	}
 
 	[Fact]
@@ -171,6 +205,22 @@ public class SelfUpdate : Launcher
 		Assert.Equal(app + "/old/", PlayerPrefs.GetString("DeleteDir"));
 		Assert.True(RunUntil(() => File.Exists(relaunched)));
 	}
+
+	[Fact]
+	public void AnUpdateThatCantBeSavedLeavesTheLauncherInPlace()
+	{
+		InstallLauncher();
+		File.WriteAllText(Path.Combine(app, "LaunchCat"), "old launcher");
+		Directory.CreateDirectory(Path.Combine(app, "old/LaunchCat.zip"));
+		byte[] zip = Zip(("LaunchCat", "new launcher"));
+		Serve(Entry("launcher", "launchlinux", "LaunchCat", "9.9.9", zip, "LaunchCat.zip"));
+		Serve("LaunchCat.zip", zip);
+		Launch();
+		Assert.True(RunUntil(() => Showing("ErrorWindow")));
+		Assert.StartsWith("Unauthorized Access Exception at ", Shown(script.ErrorWindowText));
+		Assert.False(RunUntil(() => Fetched("LaunchCat.zip") > 1, 1));
+		Assert.Equal("old launcher", File.ReadAllText(Path.Combine(app, "LaunchCat")));
+	}
 }
 
 public class Play : Launcher
@@ -186,6 +236,21 @@ public class Play : Launcher
 		Assert.Contains(wine + " \"" + launcher + "\"", File.ReadAllText(Path.Combine(game, "launch.sh")));
 		Assert.True(RunUntil(() => File.Exists(wine + ".log")));
 		Assert.Equal(launcher + "\n", File.ReadAllText(wine + ".log"));
+	}
+
+	[Fact]
+	public void OnMacTheGameLauncherIsStartedThroughTheInstalledWine()
+	{
+		OnMac();
+		InstallLauncher();
+		Directory.CreateDirectory(Path.Combine(game, "wine.app/Contents/Resources/wine/bin"));
+		File.WriteAllText(Path.Combine(game, "wine.app/Contents/Info.plist"), "<plist><dict><key>CFBundleVersion</key><string>9.0</string></dict></plist>");
+		File.Copy(wine, Path.Combine(game, "wine.app/Contents/Resources/wine/bin/wine64"));
+		Serve(Entry("launcher", "launch", "LaunchCat", Application.version, new byte[0]), Entry("macl", "macl", "wine", "wine-9.0", new byte[0]));
+		Launch();
+		Assert.True(Quits());
+		Assert.True(RunUntil(() => File.Exists(wine + ".log")));
+		Assert.Equal(game + "/bin/win64/launcher.exe\n", File.ReadAllText(wine + ".log"));
 	}
 
 	string PlayButton() => script.asset_PlayButton.GetComponent<Button>().image.sprite.name;
@@ -213,12 +278,22 @@ public class Status : Launcher
 	[InlineData("Mac OS X 10.15.7", false, "Modern Version ")]
 	[InlineData("Mac OS X 10.13.6", true, "Beta ")]
 	[InlineData("Mac OS X 10.10.5", false, "Legacy Version ")]
+	[InlineData("Mac OS X 10.9.5", false, "Legacy Version ")]
 	public void TheBuildLabelNamesTheMacVersion(string operatingSystem, bool beta, string label)
 	{
-		OnMac(operatingSystem);
-		Launch(beta);
-		PlayerLoop.Frame();
-		Assert.Equal(label + Application.version, Shown(script.asset_BuildBumber));
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+		try
+		{
+			OnMac(operatingSystem);
+			Launch(beta);
+			PlayerLoop.Frame();
+			Assert.Equal(label + Application.version, Shown(script.asset_BuildBumber));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
