@@ -156,9 +156,9 @@ public abstract class Launcher : IDisposable
 
 	protected static string Shown(GameObject gameObject) => gameObject.GetComponent<Text>().text;
 
-	protected bool Requested(string path) => server.requests.Any(r => r.StartsWith(path + " "));
-
 	protected int Fetched(string path) => server.requests.Count(r => r.StartsWith(path + " "));
+
+	protected bool Requested(string path) => Fetched(path) > 0;
 
 	protected void InstallLauncher()
 	{
