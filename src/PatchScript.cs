@@ -467,7 +467,7 @@ public class PatchScript : MonoBehaviour {
 			}
 		}
 		
-		bool HCLauncherExists = false;
+		bool HCLauncherMissing = false;
 		
 		string HCPath = originalPath + "bin/win64/launcher.exe";
 		
@@ -477,7 +477,7 @@ public class PatchScript : MonoBehaviour {
 		if(!File.Exists(HCPath))
 		{
 			Debug.Log ("HC Launcher Path Check Failed");
-			HCLauncherExists = true;
+			HCLauncherMissing = true;
 		}
 		
 		if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
@@ -535,7 +535,7 @@ public class PatchScript : MonoBehaviour {
 			GameClientStartDownload();
 			PrepareMacDownload = false;
 		}
-		else if (HCLauncherExists)
+		else if (HCLauncherMissing)
 		{
 			bigText = "Fetching HC Launcher";
 			smallText = "Downloading HC Launcher";
