@@ -292,7 +292,6 @@ public class PatchScript : MonoBehaviour {
 	
 	private string VersionHeader()
 	{
-		string dl_url = current_download_url;
 		string platform = "LaunchCat/";
 		if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
 		{
@@ -329,10 +328,6 @@ public class PatchScript : MonoBehaviour {
 		
 		Invoke ("UpdateLoadCancel", 15.0f);
 
-		Dictionary<string, string> headers = new Dictionary<string, string>();
-
-		headers.Add("User-Agent", VersionHeader());
-		
 		update_load = UnityWebRequest.Get(updateurl);
 		update_load.SetRequestHeader("User-Agent", VersionHeader());
 		
@@ -455,13 +450,11 @@ public class PatchScript : MonoBehaviour {
 				hclaunchername = Path.GetFileName(nodes[i].Attributes["name"].Value);
 				XmlAttribute hcMD5Attribute = nodes[i].Attributes["md5"];
 				currentMD5 = (hcMD5Attribute != null) ? hcMD5Attribute.Value.ToLower() : "";
-				int j = 0;
 				for (int k=0; k<nodes[i].ChildNodes.Count; k++)
 				{
 					if (nodes[i].ChildNodes[k].Name == "url")
 					{
 						hclauncherurl = nodes[i].ChildNodes[k].InnerText;
-						j++;
 					}
 				}
 			}
@@ -595,8 +588,7 @@ public class PatchScript : MonoBehaviour {
 	//Helper method to creat md5 of a byte array   
     public string Md5Sum(byte[] bytes)   
     {   
-        byte[] hash = null;   
-        hash = md5.ComputeHash(bytes);
+        byte[] hash = md5.ComputeHash(bytes);
         hashString = "";
         
         for (int i=0; i<hash.Length; i++)
@@ -725,12 +717,12 @@ public class PatchScript : MonoBehaviour {
 		if (betaFlag)
 		{
 			currentAppName_Mac = betaAppName + ".app";
-			currentAppName_Lin = betaAppName + "";
+			currentAppName_Lin = betaAppName;
 		}
 		else
 		{
 			currentAppName_Mac = appName + ".app";
-			currentAppName_Lin = appName + "";
+			currentAppName_Lin = appName;
 		}
 
 		originalPath = "";
@@ -1047,7 +1039,6 @@ public class PatchScript : MonoBehaviour {
 			if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
 			{
 				string clientPath = "";
-				string wineLaunchScript = "";
 				string user = System.Environment.GetEnvironmentVariable("USER");
 				string file = System.Environment.GetFolderPath (System.Environment.SpecialFolder.Desktop) + "/.privatewine";
 				DirectoryInfo dir = new DirectoryInfo(cohPath);
@@ -1099,14 +1090,12 @@ public class PatchScript : MonoBehaviour {
 				p.Start();
 				
 				clientPath = null;
-				wineLaunchScript = null;
 				user = null;
 				file = null;
 			}
 			else if (Application.platform == RuntimePlatform.LinuxPlayer)
 			{
 				string clientPath = "";
-				string wineLaunchScript = "";
 				string user = System.Environment.GetEnvironmentVariable("USER");
 				string file = System.Environment.GetFolderPath (System.Environment.SpecialFolder.Desktop) + "/.privatewine";
 				DirectoryInfo dir = new DirectoryInfo(cohPath);
@@ -1157,7 +1146,6 @@ public class PatchScript : MonoBehaviour {
 				p.StartInfo.WorkingDirectory = game_path;
 				p.Start();
 				clientPath = null;
-				wineLaunchScript = null;
 				user = null;
 				file = null;
 				dir = null;
