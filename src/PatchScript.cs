@@ -1870,13 +1870,14 @@ public class PatchScript : MonoBehaviour {
 			asset_SubStatus.GetComponent<UnityEngine.UI.Text> ().text = "";
 		}
 		
+		float macVersion = mac_version();
 		if (betaFlag)
 		{
-			if (mac_version() >= 10.15f)
+			if (macVersion >= 10.15f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Modern Beta " + Application.version;
 			}
-			else if (mac_version() > 0.0f && mac_version() < 10.11f)
+			else if (macVersion > 0.0f && macVersion < 10.11f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Legacy Beta " + Application.version;
 			}
@@ -1887,11 +1888,11 @@ public class PatchScript : MonoBehaviour {
 		}
 		else
 		{
-			if (mac_version() >= 10.15f)
+			if (macVersion >= 10.15f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Modern Version " + Application.version;
 			}
-			else if (mac_version() > 0.0f && mac_version() < 10.11f)
+			else if (macVersion > 0.0f && macVersion < 10.11f)
 			{
 				asset_BuildBumber.GetComponent<UnityEngine.UI.Text> ().text = "Legacy Version " + Application.version;
 			}
