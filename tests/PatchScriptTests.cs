@@ -142,7 +142,8 @@ public class GameLauncherInstall : Launcher
 
 public class WineInstall : Launcher
 {
-	static readonly byte[] wineZip = Zip(("wine.app/Contents/Info.plist", "<plist><dict><key>CFBundleVersion</key><string>9.0</string></dict></plist>"),
+	internal const string InfoPlist = "<plist><dict><key>CFBundleVersion</key><string>9.0</string></dict></plist>";
+	static readonly byte[] wineZip = Zip(("wine.app/Contents/Info.plist", InfoPlist),
 		("wine.app/Contents/Resources/wine/bin/wine64", "#!/bin/sh\n"));
 
 	[Fact]
@@ -244,7 +245,7 @@ public class Play : Launcher
 		OnMac();
 		InstallLauncher();
 		Directory.CreateDirectory(Path.Combine(game, "wine.app/Contents/Resources/wine/bin"));
-		File.WriteAllText(Path.Combine(game, "wine.app/Contents/Info.plist"), "<plist><dict><key>CFBundleVersion</key><string>9.0</string></dict></plist>");
+		File.WriteAllText(Path.Combine(game, "wine.app/Contents/Info.plist"), WineInstall.InfoPlist);
 		File.Copy(wine, Path.Combine(game, "wine.app/Contents/Resources/wine/bin/wine64"));
 		Serve(Entry("launcher", "launch", "LaunchCat", Application.version, new byte[0]), Entry("macl", "macl", "wine", "wine-9.0", new byte[0]));
 		Launch();
